@@ -1,0 +1,6 @@
+namespace TelleRen.Utilities.Client
+{
+    public class CommonFunctions
+    {
+    }
+}
