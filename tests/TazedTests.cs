@@ -12,8 +12,6 @@ using Xunit;
 
 public class TazedTests
 {
-    private static bool OnGround => API.RagdollUntil > API.Clock;
-
     private static string Resource(string settings)
     {
         string folder = Directory.CreateTempSubdirectory().FullName;
@@ -70,13 +68,13 @@ public class TazedTests
     {
         Start("[settings]\nTazedEffectLength = 6\nTazedLengthOnGround = 3");
         Hit(weapon: weapon);
-        Assert.Equal(("dont_tazeme_bro", 0.75f, "FAMILY5_DRUG_TRIP_SHAKE", false), (API.Timecycle, API.Strength, API.Shake, OnGround));
+        Assert.Equal(("dont_tazeme_bro", 0.75f, "FAMILY5_DRUG_TRIP_SHAKE", false), (API.Timecycle, API.Strength, API.Shake, API.OnGround));
         BaseScript.RunFrames(4000);
-        Assert.True(OnGround);
+        Assert.True(API.OnGround);
         BaseScript.RunFrames(2000);
         Assert.Null(API.Shake);
         BaseScript.RunFrames(1200);
-        Assert.False(OnGround);
+        Assert.False(API.OnGround);
         Assert.Equal("dont_tazeme_bro", API.Timecycle);
         BaseScript.RunFrames(12500);
         Assert.Equal((null, 0f), (API.Timecycle, API.Strength));
@@ -89,7 +87,7 @@ public class TazedTests
         BaseScript.Raise(false, "TelleRen-Tazed:TriggerTaze");
         Assert.Equal(("dont_tazeme_bro", "FAMILY5_DRUG_TRIP_SHAKE"), (API.Timecycle, API.Shake));
         BaseScript.RunFrames(4100);
-        Assert.True(OnGround);
+        Assert.True(API.OnGround);
     }
 
     [Theory]

@@ -36,6 +36,8 @@ namespace CitizenFX.Core.Native
         public static string Shake;
         public static int RagdollUntil;
 
+        public static bool OnGround => RagdollUntil > Clock;
+
         public static void Reset()
         {
             Clock = RagdollUntil = 0;

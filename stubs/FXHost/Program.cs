@@ -29,7 +29,7 @@ while ((line = Console.ReadLine()) != null)
             break;
         case "state":
             Console.WriteLine($"timecycle={API.Timecycle ?? "none"} strength={API.Strength.ToString("0.00", CultureInfo.InvariantCulture)} "
-                + $"shake={API.Shake ?? "none"} ragdoll={(API.RagdollUntil > API.Clock ? "true" : "false")}");
+                + $"shake={API.Shake ?? "none"} ragdoll={(API.OnGround ? "true" : "false")}");
             break;
     }
 }
