@@ -16,49 +16,49 @@ namespace Config.Reader
 
         private void Read(string resourceName, string file)
         {
-            string text = Function.Call<string>(Hash.LOAD_RESOURCE_FILE, resourceName, file);
-            if (text != null && text != "")
+            string content = Function.Call<string>(Hash.LOAD_RESOURCE_FILE, resourceName, file);
+            if (content != null && content != "")
             {
-                using (StringReader stringReader = new StringReader(text))
+                using (StringReader stringReader = new StringReader(content))
                 {
-                    string text2 = null;
-                    string text3 = "";
-                    while ((text2 = stringReader.ReadLine()) != null)
+                    string line = null;
+                    string section = "";
+                    while ((line = stringReader.ReadLine()) != null)
                     {
-                        text2 = text2.Trim();
-                        if (text2.Length == 0)
+                        line = line.Trim();
+                        if (line.Length == 0)
                         {
                             continue;
                         }
-                        if (!string.IsNullOrEmpty(";") && text2.StartsWith(";"))
+                        if (line.StartsWith(";"))
                         {
                             continue;
                         }
-                        if (text2.StartsWith("[") && text2.Contains("]"))
+                        if (line.StartsWith("[") && line.Contains("]"))
                         {
-                            text3 = text2.Substring(1, text2.IndexOf(']') - 1).Trim();
+                            section = line.Substring(1, line.IndexOf(']') - 1).Trim();
                         }
-                        else if (text2.Contains("="))
+                        else if (line.Contains("="))
                         {
-                            string text4 = text2.Substring(0, text2.IndexOf('=')).Trim();
-                            string text5 = text2.Substring(text2.IndexOf('=') + 1).Trim();
-                            string key = $"[{text3}]{text4}".ToLower();
+                            string name = line.Substring(0, line.IndexOf('=')).Trim();
+                            string value = line.Substring(line.IndexOf('=') + 1).Trim();
+                            string key = $"[{section}]{name}".ToLower();
                             if (dict.ContainsKey(key))
                             {
-                                int num = 1;
+                                int number = 1;
                                 while (true)
                                 {
-                                    string key2 = $"{key}-{++num}";
-                                    if (!dict.ContainsKey(key2))
+                                    string numberedKey = $"{key}-{++number}";
+                                    if (!dict.ContainsKey(numberedKey))
                                     {
-                                        dict.Add(key2, text5);
+                                        dict.Add(numberedKey, value);
                                         break;
                                     }
                                 }
                             }
                             else
                             {
-                                dict.Add(key, text5);
+                                dict.Add(key, value);
                             }
                         }
                     }
